@@ -11,7 +11,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using System.Resources;
-using UnityEngine.Serialization;
 
 public partial class gamestart : MonoBehaviour
 {

@@ -8,13 +8,10 @@ using System;
 
 using Newtonsoft.Json;
 
-using UnityEngine.Advertisements;
-using UnityEngine.Analytics;
 using UnityEngine.Purchasing;
 
 using UnityEngine.Networking;
 
-using Facebook.Unity;
 
 public partial class gamestart : MonoBehaviour {
 

@@ -6,8 +6,6 @@ using UnityEngine.Networking;
 using System;
 using System.Text.RegularExpressions;
 using UnityEngine.Purchasing;
-using static spriteA.spriteA;
-using UnityEngine.Purchasing.Extension;
 
 public partial class gamestart: MonoBehaviour {
 	

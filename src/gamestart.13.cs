@@ -42,7 +42,7 @@ public partial class gamestart : MonoBehaviour {
 		if (tf["t1"]=="7"){
 			StartCoroutine(FadeOut(GameObject.Find("ui_gametutor"), 0.3f, "showgame10",0f,0f,true));
 		}else{
-			StartCoroutine(FadeOut(clone, 0.3f, "showgame1tutor0"));
+			StartCoroutine(FadeOut(clone, 0.3f, "showgame1tutor0",0f,0f,false));
 		}
 	}
 	

@@ -42,7 +42,7 @@ public partial class gamestart : MonoBehaviour
 		Button cloneB3 = clone.transform.Find("title/Button1").gameObject.GetComponent<Button>();
 		cloneB3.onClick.RemoveAllListeners();
 		cloneB3.onClick.AddListener(delegate(){ 
-			showchoose( af["ui_askskipgame"] , "showgame2skip" , "disgame2skip");
+			showchoose( af["ui_askskipgame"] , "showgame2skip" , "disgame2skip", true);
 
 		});
 
@@ -52,7 +52,7 @@ public partial class gamestart : MonoBehaviour
 			if( strtonum(sf["item3_2"]) <= 0 ) {
 			showalert(af["alert_nogame2item"] ,string.Empty);
 			}else {
-			showchoose( af["ui_game2_useitem"] , "showgame2useitem" , "disgame2useitem");
+			showchoose( af["ui_game2_useitem"] , "showgame2useitem" , "disgame2useitem", true);
 			}
 
 		});

@@ -9,17 +9,6 @@ using System.Text.RegularExpressions;
 
 public partial class gamestart : MonoBehaviour
 {
-	public GameObject myalert;
-	public GameObject myui;
-    bool onmomo = false;
-    int scriptnum;
-    Dictionary<string, string> fgtalk = new Dictionary<string, string>();
-
-	public static string mylanguage = "0";
-	public static mydic sf = new mydic();
-	public static mydic f = new mydic();
-	public static mydic tf = new mydic();
-	public static mydic af = new mydic();
 
     void showshopend()
 	{

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 using UnityEngine.UI;
 using UnityEngine.Networking;
-using Assets;
 using Newtonsoft.Json;
 
 
@@ -568,7 +567,7 @@ public partial class gamestart : MonoBehaviour
 		StartCoroutine(waittime(0.7f));
 	}
 	public void failbuy(){
-		GameObject.Find("ui_shop").transform.Find("Image/scrollrect/content/ui_costbt"+tf["tempitem"]+"/Image").gameObject.SetActive(false);
+		GameObject.Find("ui_shop").transform.Find("Image/scrollrect/content/"+tf["tempitem"]+"/Image").gameObject.SetActive(false);
 		showalert(af["ui_failbuy"],string.Empty, false, false);
 		diswaiticon();
 	}

@@ -269,7 +269,7 @@ public partial class gamestart : MonoBehaviour {
                 // The cut is made before "[", so the bracket stays at the start of the new token.
                 // A "[" that comes right after the last cut only moves pos and adds no empty
                 // token.
-                if (pos >= xyz - 1)
+                if (pos >= xyz)
                 {
                     pos = xyz;
                 }
@@ -379,8 +379,8 @@ public partial class gamestart : MonoBehaviour {
             return true;
         }
         // Every command between a macro start and its endmacro is skipped. Macro bodies are never
-        // run here. The length checks require at least one more character after the keyword.
-        if (nn.Length > 9 && (nn.Substring(0, 9) == "[endmacro" || nn.Substring(0, 9) == "@endmacro"))
+        // run here. The stored token has no closing bracket, so "[endmacro" alone is enough.
+        if (nn.Length >= 9 && (nn.Substring(0, 9) == "[endmacro" || nn.Substring(0, 9) == "@endmacro"))
         {
             if (onmacro)
             {
@@ -407,7 +407,7 @@ public partial class gamestart : MonoBehaviour {
         // quoted values keep their spaces. The lookahead's capture group is returned between the
         // pieces, which is why only even indices are read. The first piece is the command name,
         // then keys and values alternate. Quote marks stay in the values.
-        string reg = "[ =]+(?=([^\"]*\"[^\"]*\")*[^\"]*$)";
+        string reg = "[ =]+(?=((?:[^\"]*\"[^\"]*\")*)[^\"]*$)";
         string[] array = Regex.Split(nn, reg, RegexOptions.IgnoreCase);
         string key0 = "";
         for (int index = 0; index < array.Length; index++)
@@ -849,7 +849,7 @@ public partial class gamestart : MonoBehaviour {
     /// it unless distit is false, and runs func. func "readscript" goes on with the script only if
     /// no jump has happened in between.
     /// </summary>
-    public IEnumerator FadeOut(GameObject temp, float time, string func, float x = 0, float y = 0, bool distit = true, object funcp = null)
+    public IEnumerator FadeOut(GameObject temp, float time, string func = "", float x = 0, float y = 0, bool distit = true, object funcp = null)
     {
         mylog("fadeout" + temp.name);
         int tempsc = 0;
@@ -934,7 +934,7 @@ public partial class gamestart : MonoBehaviour {
     /// the target. Input stays blocked until the fade ends. With sendclone, func gets the faded
     /// object as its argument.
     /// </summary>
-    IEnumerator FadeIn(GameObject temp,float time,string func, float x = 0, float y = 0, bool sendclone = false)
+    IEnumerator FadeIn(GameObject temp,float time,string func = "", float x = 0, float y = 0, bool sendclone = false)
     {
         mylog("fadein");
         int tempsc = 0;

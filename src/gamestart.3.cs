@@ -34,7 +34,7 @@ public partial class gamestart : MonoBehaviour {
         }
         return fgml;
     }
-    IEnumerator fgFadeWhite(string tag, float time, string func) {
+    IEnumerator fgFadeWhite(string tag, float time, string func = "") {
         mylog("fgfadewhite_" + tag);
         int nn = 0;
         if (func == "readscript") {
@@ -131,7 +131,7 @@ public partial class gamestart : MonoBehaviour {
         }
 
     }
-    IEnumerator fgFadeBlack(string tag, float time, string func) {
+    IEnumerator fgFadeBlack(string tag, float time, string func = "") {
         mylog("fgfadeblack_" + tag);
         int nn = 0;
         if (func == "readscript") {

@@ -490,7 +490,7 @@ public partial class gamestart : MonoBehaviour
         // speaks, the name plate hides and her face portrait is shown instead; the FadeOut
         // continues the script.
         if (elm["name"]==af["heroine"]) {
-            StartCoroutine(FadeOut(g, 0.3f,"readscript"));
+            StartCoroutine(FadeOut(g, 0.3f,"readscript",0,0,false));
             StartCoroutine(showface(elm["n"])); 
         }
         else
@@ -642,7 +642,7 @@ public partial class gamestart : MonoBehaviour
         // Fades out the plate and the face portrait. The script continues only when read is true.
         if(g.GetComponent<CanvasGroup>().alpha > 0)
         {
-            StartCoroutine(FadeOut(g, 0.3f));
+            StartCoroutine(FadeOut(g, 0.3f,"",0,0,false));
         }
 
         if (GameObject.Find("ui_face")) {
@@ -875,7 +875,7 @@ public partial class gamestart : MonoBehaviour
 
         GameObject g = GameObject.Find("ui_talk").transform.Find("image/Text0").gameObject;
 
-        StartCoroutine(FadeOut(g, 0.08f,str));
+        StartCoroutine(FadeOut(g, 0.08f,str,0,0,false));
     }
   
 

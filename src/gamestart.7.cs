@@ -155,7 +155,7 @@ public partial class gamestart : MonoBehaviour
             {
                 showalert(af["wrongpw6"], string.Empty);
             }
-            if (myPost.text == "13")
+            else if (myPost.text == "13")
             {
                 PlayerPrefs.SetString("username", ius);
                 PlayerPrefs.SetString("pw", ip1);
@@ -257,7 +257,7 @@ public partial class gamestart : MonoBehaviour
             {
                 showalert(af["wrongpw6"], string.Empty);
             }
-            if (myPost.text == "13")
+            else if (myPost.text == "13")
             {
                 PlayerPrefs.SetString("username", ius);
                 PlayerPrefs.SetString("pw", ip1);

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
-using UnityEngine.Audio;
 using UnityEngine.Events;
 public partial class gamestart : MonoBehaviour{
           /// <summary>

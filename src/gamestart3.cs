@@ -664,7 +664,7 @@ public partial class gamestart : MonoBehaviour
         tempbut1.onClick.RemoveAllListeners();
         tempbut1.onClick.AddListener(delegate {
             playse1("page", "0");
-            showchoose(af["alert_askrecokeep"], "disrecokeep");
+            showchoose(af["alert_askrecokeep"], "disrecokeep", string.Empty, true);
         });
 
         tempbut1 = clone1.transform.Find("enterbt").gameObject.GetComponent<Button>();
