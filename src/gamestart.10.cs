@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using UnityEngine.SceneManagement;
 using System.Net.NetworkInformation;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -440,6 +439,31 @@ public partial class gamestart : MonoBehaviour
                 showrecha(temp11, 0);
             });
         }
+    }
+
+    /// <summary>
+    /// A new, unparented card for kept slot num, filled as the sell list's cards are. Image1's
+    /// button opens the profile; the marker "Image" starts hidden. The caller parents and names it.
+    /// </summary>
+    GameObject rekeepbt(string num)
+    {
+        GameObject temp1 = Instantiate((GameObject)myload("ui/ui_keep_bt", typeof(GameObject)));
+        temp1.GetComponent<Button>().enabled = true;
+        settext(temp1.transform.Find("Text0").gameObject.GetComponent<Text>(), af["keep" + sf["item1_" + num + "c"]]);
+        settext(temp1.transform.Find("Text1").gameObject.GetComponent<Text>(), af["ui_item_bt1_t1"]);
+        settext(temp1.transform.Find("Text2").gameObject.GetComponent<Text>(), af["keep" + sf["item1_" + num + "c"] + "c"]);
+        settext(temp1.transform.Find("Button/Text").gameObject.GetComponent<Text>(), sf["item1_" + num + "name"]);
+        temp1.transform.Find("Image1").gameObject.GetComponent<Image>().sprite = (Sprite)myload("ui/keep" + sf["item1_" + num + "c"], typeof(Sprite));
+        temp1.transform.Find("Image").gameObject.SetActive(false);
+        Button tempb = temp1.transform.Find("Image1").gameObject.GetComponent<Button>();
+        tempb.onClick.RemoveAllListeners();
+        string temp11 = sf["item1_" + num];
+        tempb.onClick.AddListener(delegate
+        {
+            playse1("page", "0", false);
+            showrecha(temp11, 0);
+        });
+        return temp1;
     }
 
     void salekeep(string num)

@@ -680,6 +680,30 @@ public partial class gamestart : MonoBehaviour
         useitem14_1();
     }
 
+    void useitem(string id)
+    {
+        // Tab 4 of the shop: one consumable, fgnum 0 as for item 14. The row is found again by
+        // tf["tempitem1"] when the reply has brought the new count.
+        tf["tempitem1"] = id;
+        tf["tempitem"] = "{\"fgnum\":"+0+",\"itemnum\":"+id+"}";
+        useitem_1();
+    }
+
+    void useitem_1()
+    {
+        StartCoroutine(getpost("useitem.php", true, "useitem_2", "useitem_1", "error_to_start", string.Empty, tf["tempitem"], false));
+    }
+
+    void useitem_2()
+    {
+        GameObject clone1 = GameObject.Find("ui_shop").transform.Find("Image/scrollrect/content/ui_itembt" + tf["tempitem1"]).gameObject;
+        settext(clone1.transform.Find("Text3").gameObject.GetComponent<Text>(), "X" + strtonum(sf["item3_" + tf["tempitem1"]]));
+        if (strtonum(sf["item3_" + tf["tempitem1"]]) <= 0)
+        {
+            clone1.GetComponent<Button>().interactable = false;
+        }
+    }
+
     void useitem14_1()
     {
         StartCoroutine(getpost("useitem.php", true, "useitem14_2", "useitem14_1", "error_to_start", string.Empty, tf["tempitem"], false));

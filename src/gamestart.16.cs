@@ -48,6 +48,64 @@ public partial class gamestart : MonoBehaviour {
 		miaoshowtop0();
 	}
 
+	void showmain(){
+		playbgm("bgm8");
+		GameObject ui_main = (GameObject) Instantiate(myload("ui/ui_main", typeof(GameObject)));
+		ui_main.transform.SetParent(myui.transform); 
+		Resources.UnloadUnusedAssets ();
+		RectTransform rt=ui_main.GetComponent<RectTransform>();
+		rt.localScale= new Vector3(1f,1f,1f);
+		rt.localPosition= new Vector3(0f,0f,0f);
+		rt.offsetMax= new Vector2(0f,0f);
+		rt.offsetMin= new Vector2(0f,0f);
+		ui_main.name="ui_main";
+		// Rows 1 to 3 are the characters (a row not in rechaarr is destroyed); row 4 is the poet,
+		// whose room showroombt builds. The row number is the showlistbt column.
+		System.Collections.Generic.List<int> chaarr=rechaarr();
+		for(int k=1;k<=4;k++){
+			GameObject clone=ui_main.transform.Find("ui_mainbt"+k).gameObject;
+			if(k<4){
+				if(!chaarr.Contains(k)){
+					Destroy(clone);
+					continue;
+				}
+				clone.transform.Find("mask/Image").GetComponent<Image>().sprite=getchas("cha"+k);
+				RectTransform rt1=clone.transform.Find("mask/Image").GetComponent<RectTransform>();
+				rt1.anchoredPosition=new Vector2(4f,-(54f+121f*((-strtonumf(sf["cha"+k+"_height"])-1.2f)/1.5f)));
+				clone.transform.Find("mask/Image").GetComponent<Image>().SetNativeSize();
+				clone.transform.Find("mask/Image").GetComponent<RectTransform>().localScale=new Vector3(1.3f,1.3f,1f);
+				settext(clone.transform.Find("Text1").gameObject.GetComponent<Text>(),sf["cha"+k+"_name"]);
+				settext(clone.transform.Find("Text2").gameObject.GetComponent<Text>(),af["type"+sf["cha"+k+"_type"]]);
+			}
+			Button button1=clone.GetComponent<Button>();
+			button1.onClick.RemoveAllListeners();
+			button1.onClick.AddListener(delegate (){
+				playse1("page","0",false);
+				// "ui_mainbt" is 9 characters; intoroom reads tempnum1.
+				tf["tempnum1"]=clone.name.Substring(9);
+				System.Collections.Generic.List<string> tempt=new System.Collections.Generic.List<string>{af["ui_sysbt1"]};
+				System.Collections.Generic.List<string> tempd=new System.Collections.Generic.List<string>{"intoroom"};
+				showlistbt(tempt,tempd,false,string.Empty,strtonum(tf["tempnum1"]));
+			});
+		}
+		// Like the room's ui_sys, the column starts 361 to the right and slides in; intoroom
+		// slides it back out.
+		GameObject ui_sys = (GameObject) Instantiate(myload("ui/ui_sys1", typeof(GameObject)));
+		ui_sys.transform.SetParent(myui.transform); 
+		rt=ui_sys.GetComponent<RectTransform>();
+		rt.localScale= new Vector3(1f,1f,1f);
+		rt.offsetMax= new Vector2(0f,0f);
+		rt.offsetMin= new Vector2(0f,0f);
+		rt.anchoredPosition=new Vector2(361f, 0f);
+		ui_sys.name="ui_sys";
+		ui_sys.GetComponent<CanvasGroup>().alpha=0;
+		// The event info is the way into the other mode; nothing else opens it.
+		addsysbt(ui_sys,0,af["ui_sysbt2"],"showeventinfo");
+		StartCoroutine(FadeIn(ui_main,0.3f,string.Empty,0f,0f,false));
+		StartCoroutine(FadeIn(ui_sys,0.3f,string.Empty,-361f,0f,false));
+		showtop0();
+	}
+
 
 	void miaoshowtop0(){
 		string miao="miao_";
@@ -95,6 +153,39 @@ public partial class gamestart : MonoBehaviour {
 			});
 			ui_top.GetComponent<CanvasGroup>().alpha=0;
 			StartCoroutine(FadeIn(GameObject.Find("ui_top"),0.3f,string.Empty,0f,-142f,false));
+		}
+	}
+
+	void showtop0(){
+		// As miaoshowtop0 for the normal mode: no balls, and the normal time and money keys.
+		GameObject ui_top=GameObject.Find("ui_top");
+		bool isnew=false;
+		if(!ui_top){
+			isnew=true;
+			ui_top = Instantiate((GameObject)myload("ui/ui_top", typeof(GameObject)));
+			ui_top.transform.SetParent(myui.transform); 
+			Resources.UnloadUnusedAssets ();
+			RectTransform rt=ui_top.GetComponent<RectTransform>();
+			rt.localScale= new Vector3(1f,1f,1f);
+			rt.localPosition= new Vector3(0f,0f,0f);
+			rt.offsetMax= new Vector2(0f,0f);
+			rt.offsetMin= new Vector2(0f,0f);
+			rt.anchoredPosition=new Vector2(0f, 142);
+			ui_top.name="ui_top";
+			Button button1=ui_top.transform.Find("bg/Button").gameObject.GetComponent<Button>();
+			button1.onClick.AddListener(delegate (){
+				playse1("page","0",false);
+				showmusicset();
+			});
+		}
+		settext(ui_top.transform.Find("bg/Text1").gameObject.GetComponent<Text>(),remon());
+		settext(ui_top.transform.Find("bg/Text3").gameObject.GetComponent<Text>(),reday());
+		ui_top.transform.Find("bg/timeimg").gameObject.GetComponent<Image>().sprite=myload("ui/ui_timeico"+sf["time"],typeof(Sprite)) as Sprite;
+		settext(ui_top.transform.Find("bg/Image/Text").gameObject.GetComponent<Text>(),sf["money"]);
+		settext(ui_top.transform.Find("bg/Image1/Text").gameObject.GetComponent<Text>(),sf["fish"]);
+		if(isnew){
+			ui_top.GetComponent<CanvasGroup>().alpha=0;
+			StartCoroutine(FadeIn(ui_top,0.3f,string.Empty,0f,-142f,false));
 		}
 	}
 
@@ -281,6 +372,110 @@ public partial class gamestart : MonoBehaviour {
 		ui_fginfo.transform.Find("Button3").gameObject.SetActive(false);
 		StartCoroutine(FadeIn(ui_fginfo,0.3f,"",0,0,false));
 	}
+
+	void showfginfo(){
+		// As miaoshowfginfo for the character in tempnum1, the room's character.
+		string cha="cha"+tf["tempnum1"];
+		GameObject ui_fginfo = (GameObject) Instantiate(myload("ui/ui_fginfo", typeof(GameObject)));
+		ui_fginfo.transform.SetParent(myui.transform); 
+		Resources.UnloadUnusedAssets ();
+		RectTransform rt=ui_fginfo.GetComponent<RectTransform>();
+		rt.localScale= new Vector3(1f,1f,1f);
+		rt.localPosition= new Vector3(0f,0f,0f);
+		rt.offsetMin= new Vector2(0f,0f);
+		rt.offsetMax= new Vector2(0f,0f);
+		ui_fginfo.name="ui_fginfo";
+		ui_fginfo.transform.Find("Text7").gameObject.SetActive(false);
+		ui_fginfo.transform.Find("Text3").gameObject.SetActive(false);
+		settext(ui_fginfo.transform.Find("Text1").gameObject.GetComponent<Text>(),af["tag7"]);
+		settext(ui_fginfo.transform.Find("Text2").gameObject.GetComponent<Text>(),af["tag8"]);
+		settext(ui_fginfo.transform.Find("Text4").gameObject.GetComponent<Text>(),af["tag1"]);
+		settext(ui_fginfo.transform.Find("Text5").gameObject.GetComponent<Text>(),af["tag2"]);
+		settext(ui_fginfo.transform.Find("Text6").gameObject.GetComponent<Text>(),af["tag3"]);
+		settext(ui_fginfo.transform.Find("Text8").gameObject.GetComponent<Text>(),af["tag4"]);
+		settext(ui_fginfo.transform.Find("Text9").gameObject.GetComponent<Text>(),af["tag10"]);
+		settext(ui_fginfo.transform.Find("Text10").gameObject.GetComponent<Text>(),af["tag11"]);
+		settext(ui_fginfo.transform.Find("Text11").gameObject.GetComponent<Text>(),af["tag12"]);
+		settext(ui_fginfo.transform.Find("Text12").gameObject.GetComponent<Text>(),af["tag9"]);
+		settext(ui_fginfo.transform.Find("Text13").gameObject.GetComponent<Text>(),af["tag14"]);
+		settext(ui_fginfo.transform.Find("Text14").gameObject.GetComponent<Text>(),af["tag15"]);
+		settext(ui_fginfo.transform.Find("Text14/Text").gameObject.GetComponent<Text>(),rehome(sf[cha+"_ah1"],sf[cha+"_ah2"],sf[cha+"_chara"],sf[cha+"_fori"],sf[cha+"_type"]));
+		settext(ui_fginfo.transform.Find("Button/Text").gameObject.GetComponent<Text>(),af["relist"]);
+		settext(ui_fginfo.transform.Find("Button1/Text").gameObject.GetComponent<Text>(),af["ui_fginfobt1"]);
+		settext(ui_fginfo.transform.Find("Button2/Text").gameObject.GetComponent<Text>(),af["ui_fginfobt2"]);
+		settext(ui_fginfo.transform.Find("Button3/Text").gameObject.GetComponent<Text>(),af["relist3"]);
+		settext(ui_fginfo.transform.Find("Text1/Text").gameObject.GetComponent<Text>(),sf[cha+"_name"]);
+		settext(ui_fginfo.transform.Find("Text2/Text").gameObject.GetComponent<Text>(),af["type"+sf[cha+"_type"]]);
+		settext(ui_fginfo.transform.Find("Text8/Text").gameObject.GetComponent<Text>(),sf[cha+"_tired"]);
+		settext(ui_fginfo.transform.Find("Text13/Text").gameObject.GetComponent<Text>(),reheight(sf[cha+"_height"]));
+		// Each stat: value, white text with a dark outline from 999 up, and the exp bar (full from
+		// 999); the third bar is measured against the fixed game3exp amount.
+		string[] stats={"_fame","_commu","_knowledge"};
+		for(int i=0;i<3;i++){
+			Transform t1=ui_fginfo.transform.Find("Text"+(i+4));
+			settext(t1.Find("Text").gameObject.GetComponent<Text>(),sf[cha+stats[i]]);
+			int ii=strtonum(sf[cha+stats[i]]);
+			if(ii>=999){
+				t1.Find("Text").gameObject.GetComponent<Text>().color=new Color32(255,255,255,255);
+				t1.Find("Text").gameObject.GetComponent<Outline>().effectColor=new Color32(96,77,77,255);
+			}
+			if(sf[cha+"_game"+(i+1)+"exp"]==string.Empty){
+				sf[cha+"_game"+(i+1)+"exp"]="0";
+			}
+			float f1=strtonumf(sf[cha+"_game3exp"])/strtonumf(af["game3exp"]);
+			if(i<2){
+				f1=strtonumf(sf[cha+"_game"+(i+1)+"exp"])/reexp(ii);
+			}
+			if(ii>=999){
+				f1=1;
+			}
+			t1.Find("Image/Image").gameObject.GetComponent<Image>().fillAmount=f1;
+			// Liking: 0 to 2 gives like1, 3 to 6 like2, 7 and up like3.
+			int jj=strtonum(sf[cha+"_game"+(i+1)+"like"]);
+			string str1=af["like3"];
+			if(jj<3){
+				str1=af["like1"];
+			}else if (jj<7){
+				str1=af["like2"];
+			}
+			settext(ui_fginfo.transform.Find("Text"+(i+9)+"/Text").gameObject.GetComponent<Text>(),str1);
+		}
+		// Affection label in five steps of 20: feel1 below 20 up to feel5 from 80.
+		int kk=strtonum(sf[cha+"_feel"])/20+1;
+		if(kk<1){
+			kk=1;
+		}
+		if(kk>5){
+			kk=5;
+		}
+		settext(ui_fginfo.transform.Find("Text12/Text").gameObject.GetComponent<Text>(),af["feel"+kk]);
+		Button button1=ui_fginfo.GetComponent<Button>();
+		button1.onClick.RemoveAllListeners();
+		button1.onClick.AddListener(delegate (){
+			disfginfo();
+		});
+		button1=ui_fginfo.transform.Find("Button").gameObject.GetComponent<Button>();
+		button1.onClick.RemoveAllListeners();
+		button1.onClick.AddListener(delegate (){
+			showrelist();
+		});
+		button1=ui_fginfo.transform.Find("Button1").gameObject.GetComponent<Button>();
+		button1.onClick.RemoveAllListeners();
+		button1.onClick.AddListener(delegate (){
+			showrelist1();
+		});
+		button1=ui_fginfo.transform.Find("Button2").gameObject.GetComponent<Button>();
+		button1.onClick.RemoveAllListeners();
+		button1.onClick.AddListener(delegate (){
+			showrelist2();
+		});
+		button1=ui_fginfo.transform.Find("Button3").gameObject.GetComponent<Button>();
+		button1.onClick.RemoveAllListeners();
+		button1.onClick.AddListener(delegate (){
+			showrelist3();
+		});
+		StartCoroutine(FadeIn(ui_fginfo,0.3f,"",0,0,false));
+	}
 	
 	void miaoshowinfo(){
 		disroomsys(string.Empty);
@@ -296,6 +491,37 @@ public partial class gamestart : MonoBehaviour {
 		ui_info.name="ui_info";
 		showinfo1();
 		StartCoroutine(FadeIn(ui_info,0.3f,string.Empty,0f,0f,false));
+	}
+
+	void showinfo1(){
+		GameObject ui_info=GameObject.Find("ui_info");
+		settext(ui_info.transform.Find("backbt/Text").gameObject.GetComponent<Text>(),af["ui_back"]);
+		GameObject text1=ui_info.transform.Find("Image/scrollrect/Text").gameObject;
+		string str1=af["ui_info"];
+		settext(text1.GetComponent<Text>(),str1);
+		RectTransform rt=text1.GetComponent<RectTransform>();
+		rt.localScale= new Vector3(1f,1f,1f);
+		// The scroll text is sized as showeventinfo does: a line per newline or per 24 characters,
+		// 78 units a line.
+		int enternum=0;
+		int enter=0;
+		for(int i=0;i<str1.Length;i++){
+			if(str1[i]=='\n' || enternum>=24){
+				enternum=0;
+				enter=enter+1;
+			}
+			if(str1[i]!='\n'){
+				enternum=enternum+1;
+			}
+		}
+		rt.sizeDelta=new Vector2(rt.sizeDelta.x,enter*78+10);
+		Button button1=ui_info.transform.Find("backbt").gameObject.GetComponent<Button>();
+		button1.onClick.RemoveAllListeners();
+		button1.onClick.AddListener(delegate (){
+			playse1("page","0",false);
+			StartCoroutine(FadeOut(GameObject.Find("ui_info"),0.3f,string.Empty,0f,0f,true,null));
+			miaoshowroombt();
+		});
 	}
 
 	void miaogotalk(){

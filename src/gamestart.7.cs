@@ -4,7 +4,6 @@ using System.Collections;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
 
 public partial class gamestart : MonoBehaviour

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using UnityEngine.Networking;
-using UnityEngine.SceneManagement;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 
@@ -120,6 +119,59 @@ public partial class gamestart : MonoBehaviour
             return;
         }
         afset ();
+    }
+
+    /// <summary>
+    /// The top bar's sound settings: music and sound effects each switch between 2 (on) and 1
+    /// (off; 0 would read as unset in Start), are saved at once and set the volumes as Start does.
+    /// </summary>
+    void showmusicset ()
+    {
+        GameObject go = (GameObject)Instantiate (myload ("ui/ui_musicset", typeof(GameObject)));
+        go.transform.SetParent (myui.transform);
+        Resources.UnloadUnusedAssets ();
+        RectTransform rtf = go.GetComponent<RectTransform> ();
+        rtf.localScale = new Vector3 (1, 1, 1);
+        rtf.localPosition = new Vector3 (0, 0, 0);
+        rtf.offsetMin = new Vector2 (0, 0);
+        rtf.offsetMax = new Vector2 (0, 0);
+        go.name = "ui_musicset";
+        settext (go.transform.Find ("backbt/Text").gameObject.GetComponent<UnityEngine.UI.Text> (), af ["ui_back"]);
+        settext (go.transform.Find ("Button1/Text").gameObject.GetComponent<UnityEngine.UI.Text> (), af ["ui_music"]);
+        settext (go.transform.Find ("Button2/Text").gameObject.GetComponent<UnityEngine.UI.Text> (), af ["ui_se"]);
+        go.transform.Find ("Button1/Image").gameObject.SetActive (_music == 2);
+        go.transform.Find ("Button2/Image").gameObject.SetActive (_se == 2);
+        float vol = 0.5f;
+        if (Application.platform == RuntimePlatform.Android) {
+            vol = 1;
+        }
+        UnityEngine.UI.Button button = go.transform.Find ("Button1").gameObject.GetComponent<UnityEngine.UI.Button> ();
+        button.onClick.RemoveAllListeners ();
+        button.onClick.AddListener (delegate {
+            playse1 ("page", "0");
+            _music = _music == 2 ? 1 : 2;
+            PlayerPrefs.SetInt ("music", _music);
+            PlayerPrefs.Save ();
+            GameObject.Find ("bgm").GetComponent<AudioSource> ().volume = _music == 2 ? vol : 0;
+            go.transform.Find ("Button1/Image").gameObject.SetActive (_music == 2);
+        });
+        button = go.transform.Find ("Button2").gameObject.GetComponent<UnityEngine.UI.Button> ();
+        button.onClick.RemoveAllListeners ();
+        button.onClick.AddListener (delegate {
+            playse1 ("page", "0");
+            _se = _se == 2 ? 1 : 2;
+            PlayerPrefs.SetInt ("se", _se);
+            PlayerPrefs.Save ();
+            GameObject.Find ("se1").GetComponent<AudioSource> ().volume = _se == 2 ? vol : 0;
+            go.transform.Find ("Button2/Image").gameObject.SetActive (_se == 2);
+        });
+        button = go.transform.Find ("backbt").gameObject.GetComponent<UnityEngine.UI.Button> ();
+        button.onClick.RemoveAllListeners ();
+        button.onClick.AddListener (delegate {
+            playse1 ("page", "0");
+            StartCoroutine (FadeOut (go, 0.3f));
+        });
+        StartCoroutine (FadeIn (go, 0.3f));
     }
 
     /// <summary>

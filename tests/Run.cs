@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The game keeps its state in statics and the stand-in's scene is one per process: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game the way play/ does, against the server stand-in started in-process.</summary>
+public static class Run
+{
+    static int port;
+
+    public static Host Game(RuntimePlatform platform = RuntimePlatform.WindowsPlayer, bool network = true)
+    {
+        if (port == 0) {
+            port = new GameServer().Start(0);
+        }
+        Loop.Server = "http://127.0.0.1:" + port;
+        Loop.DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Loop.DataPath);
+        Loop.Platform = platform;
+        Loop.NetworkOff = !network;
+        Loop.Log = s => { };
+        Host h = new Host();
+        h.Start();
+        return h;
+    }
+}
