@@ -656,10 +656,11 @@ public class GameServer
         string mk = miao ? "miao_money" : "money", rank = V(j, "temprank");
         s[mk] = Math.Max(0, N(G(s, mk)) - N(G(af, "game" + type + "cost" + rank))).ToString();
         s["lastgame"] = type + ":" + rank + ":" + V(j, "tempnum");
-        int n = type == "1" ? 20 : 24, on = 0;
+        // As many beats (bubbles) as the rank's max: hitting every one gives the top grade.
+        int n = 2 * N(G(af, "game" + type + "max" + rank)), on = 0;
         Dict r = Pick(s, mk);
         for (int i = 0; i < n; i++) {
-            bool b = type == "1" ? i % 3 == 0 : i % 2 == 0;
+            bool b = i % 2 == 0;
             on += b ? 1 : 0;
             r["gamel" + i] = s["gamel" + i] = b ? "1" : "0";
         }
