@@ -14,6 +14,7 @@ public class Host
 {
     public gamestart Game;
     public GameObject Root, MyUI, MyAlert;
+    List<GameObject> own;
 
     // Builds a fresh scene (the loop's state and gamestart's statics are reset first).
     public Host()
@@ -35,6 +36,7 @@ public class Host
         Game.myalert = MyAlert;
         Game.font2 = new Font { name = "font2" };
         Root.AddComponent<mybuy>();
+        own = Loop.Roots();
     }
 
     // Runs the first frames (gamestart.Start) until the game is idle.
@@ -58,13 +60,15 @@ public class Host
         }
     }
 
-    // The active objects under myui, myalert and root: path, [button] (or [button off] when it
+    // The active objects under myui, myalert and root, and the game's own top objects (a prefab
+    // with a Canvas of its own, made without a parent): path, [button] (or [button off] when it
     // cannot be clicked now), [input "its text"] for an InputField, and the object's Text.
     public string Show()
     {
         var sb = new StringBuilder();
         foreach (var top in new[] { MyUI, MyAlert, Root })
             for (int i = 0; i < top.transform.childCount; i++) List(top.transform.GetChild(i), "", sb);
+        foreach (var g in Loop.Roots()) if (!own.Contains(g)) List(g.transform, "", sb);
         return sb.ToString().TrimEnd('\n');
     }
 

@@ -41,6 +41,9 @@ namespace UnityEngine
 
         static string Env(string name, string def) { string v = Environment.GetEnvironmentVariable(name); return string.IsNullOrEmpty(v) ? def : v; }
 
+        // The scene's objects that have no parent, oldest first.
+        public static List<GameObject> Roots() { return scene.Where(g => g.Alive && g.transform.parent == null).ToList(); }
+
         // True while an HTTP request is in flight.
         public static bool Busy { get { return Volatile.Read(ref inflight) > 0; } }
 
