@@ -107,11 +107,12 @@ namespace UnityEngine
             return component != null;
         }
 
-        // An active object in the scene by name or by a path "a/b" (b whose parent is a); the newest first.
+        // An active object in the scene by name or by a path "a/b" (b whose parent is a); the oldest
+        // first, as Unity's Find (a dialog replaced in the same frame is still the one found).
         public static GameObject Find(string name)
         {
             string[] parts = name.Split('/');
-            for (int i = Loop.scene.Count - 1; i >= 0; i--)
+            for (int i = 0; i < Loop.scene.Count; i++)
             {
                 var g = Loop.scene[i];
                 if (!g.Alive || !g.activeInHierarchy || g.name != parts[parts.Length - 1]) continue;
@@ -368,9 +369,20 @@ namespace UnityEngine
         }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { check = () => true }; }
 
+        // Children a prefab holds hidden: check marks the game reads with .active before it ever sets them.
+        static readonly Dictionary<string, string[]> hidden = new Dictionary<string, string[]> {
+            { "ui_recokeep", new[] { "ui_mainbt1/Image", "ui_mainbt2/Image", "ui_mainbt3/Image" } },
+        };
+
         internal static Object Placeholder(string name, Type type)
         {
-            if (type == typeof(GameObject) || type == typeof(Object)) return new GameObject(name, true, true, false);
+            if (type == typeof(GameObject) || type == typeof(Object))
+            {
+                var g = new GameObject(name, true, true, false);
+                string[] paths;
+                if (hidden.TryGetValue(name, out paths)) foreach (string p in paths) g.transform.Find(p).gameObject.SetActive(false);
+                return g;
+            }
             if (!typeof(Object).IsAssignableFrom(type) || type.IsAbstract || typeof(Component).IsAssignableFrom(type)) return null;
             var o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
