@@ -2,21 +2,12 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Run;
 
 // Jobs 20 (endings), 21 (miao mode) and 22 (mini game 3), then the rule of mydic's change record.
 public class EndMiaoTests
 {
     const string Touch = "ui_talk/sc/screentouch", Shop = "ui_shop/Image/scrollrect/content/";
-
-    static string Clicks(Host h, params string[] paths)
-    {
-        string s = "";
-        foreach (string p in paths) {
-            s = h.Click(p);
-            Assert.False(s.StartsWith("unknown path") || s.StartsWith("not "), p + ": " + s);
-        }
-        return s;
-    }
 
     // What a player does to get on: read, pick the first answer, close the summary, talk in room 1.
     static readonly string[][] Moves = {
@@ -56,7 +47,6 @@ public class EndMiaoTests
         return h;
     }
 
-    static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
 
     [Fact]
     public void ending_ranks_pays_the_partner_keeps_a_ticketed_character_and_restarts()

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The game keeps its state in statics and the stand-in's scene is one per process: one test at a time.
@@ -25,5 +27,24 @@ public static class Run
         Host h = new Host();
         h.Start();
         return h;
+    }
+
+    // Clicks in order; each path must be there and clickable. Returns the last screen.
+    public static string Clicks(Host h, params string[] paths)
+    {
+        string s = "";
+        foreach (string p in paths) {
+            s = h.Click(p);
+            Assert.False(s.StartsWith("unknown path") || s.StartsWith("not "), p + ": " + s);
+        }
+        return s;
+    }
+
+    public static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
+
+    // One of the game's own private methods, called on h's gamestart.
+    public static object Call(Host h, string name, params object[] args)
+    {
+        return typeof(gamestart).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(h.Game, args);
     }
 }

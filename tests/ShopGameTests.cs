@@ -2,23 +2,13 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Run;
 
 // Jobs 13-15 (mini games 1 and 2, pre-games) and 17-19 (the poet's shop: buy, sell, exchange), then
 // the rules of reheight and reexp and the failed store purchase on Android.
 public class ShopGameTests
 {
     const string Touch = "ui_talk/sc/screentouch", List = "ui_shop/Image/scrollrect/content/";
-
-    // Clicks in order; each path must be there and clickable. Returns the last screen.
-    static string Clicks(Host h, params string[] paths)
-    {
-        string s = "";
-        foreach (string p in paths) {
-            s = h.Click(p);
-            Assert.False(s.StartsWith("unknown path") || s.StartsWith("not "), p + ": " + s);
-        }
-        return s;
-    }
 
     // A new game with three new characters, then into room n (4 is the poet's).
     static Host Room(int n)
@@ -38,7 +28,6 @@ public class ShopGameTests
         return h;
     }
 
-    static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
 
     [Fact]
     public void mini_game_1_skipped_with_the_drumstick_raises_fame_and_moves_time()
@@ -145,10 +134,7 @@ public class ShopGameTests
         Assert.Empty(Loop.Errors);
     }
 
-    static object Call(string name, params object[] args)
-    {
-        return typeof(gamestart).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Host().Game, args);
-    }
+    static object Call(string name, params object[] args) { return Run.Call(new Host(), name, args); }
 
     [Fact]
     public void reheight_gives_chi_cun_and_cm_with_the_tenth_cut_off()

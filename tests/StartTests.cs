@@ -7,12 +7,12 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Run;
 
 // Jobs 1-7, 23-25 of shared/JOBS.md (start-up, title, accounts, rewards, sound, network, Android),
 // then getpost1's failure rules.
 public class StartTests
 {
-    static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
     static string Alert() { return Text("ui_alert/button/Image/Text"); }
     static float Volume(string name) { return GameObject.Find(name).GetComponent<AudioSource>().volume; }
 
@@ -182,11 +182,7 @@ public class StartTests
     // getpost1's failure rules, fed fake replies.
     class Retry : MonoBehaviour { public int n; void again() { n++; } }
 
-    static void Reply(Host h, string func, string funcre, string reply)
-    {
-        typeof(gamestart).GetMethod("getpost1", BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(h.Game, new object[] { func, funcre, reply, false });
-    }
+    static void Reply(Host h, string func, string funcre, string reply) { Call(h, "getpost1", func, funcre, reply, false); }
 
     [Fact]
     public void failed_replies_retry_move_server_and_the_eleventh_shows_nonet()

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Run;
 
 // Jobs 8-12 and 16 (start a game, story scripts, main screen, room, touch, day and time), then the
 // rules of the script reader and of the date words.
@@ -159,11 +160,6 @@ public class StoryTests
     }
 
     // ---- rules ----
-
-    static object Call(Host h, string name, params object[] a)
-    {
-        return typeof(gamestart).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(h.Game, a);
-    }
 
     static string Bgm(Host h)
     {
