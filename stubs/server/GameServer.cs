@@ -1,4 +1,4 @@
-// Stand-in for the game's server (issue 5). It answers the game's PHP addresses by the last segment
+// Stand-in for the game's server. It answers the game's PHP addresses by the last segment
 // of the path, on 127.0.0.1, from the files in data/: the string table (af.json, af.CHS.json), the
 // new save (save.json), the story scripts (scripts/*.ks), the character templates (chars.json) and
 // one small bundle file (bundles/). Accounts and saves are kept in memory for the server's run.
