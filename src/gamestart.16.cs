@@ -440,15 +440,7 @@ public partial class gamestart : MonoBehaviour {
 			}
 			settext(ui_fginfo.transform.Find("Text"+(i+9)+"/Text").gameObject.GetComponent<Text>(),str1);
 		}
-		// Affection label in five steps of 20: feel1 below 20 up to feel5 from 80.
-		int kk=strtonum(sf[cha+"_feel"])/20+1;
-		if(kk<1){
-			kk=1;
-		}
-		if(kk>5){
-			kk=5;
-		}
-		settext(ui_fginfo.transform.Find("Text12/Text").gameObject.GetComponent<Text>(),af["feel"+kk]);
+		settext(ui_fginfo.transform.Find("Text12/Text").gameObject.GetComponent<Text>(),af["feel5"]);
 		Button button1=ui_fginfo.GetComponent<Button>();
 		button1.onClick.RemoveAllListeners();
 		button1.onClick.AddListener(delegate (){
