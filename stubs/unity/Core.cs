@@ -331,7 +331,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get { return Loop.Step; } }
         public static float time { get { return (float)Loop.time; } }
-        public static int frameCount { get { return Loop.frame; } }
     }
 
     public static class Debug

@@ -270,11 +270,9 @@ namespace UnityEngine
         public string state;
         public void Play(string stateName, int layer, float normalizedTime) { state = stateName; }
         public void SetBool(string name, bool value) { values[name] = value; }
-        public bool GetBool(string name) { object v; return values.TryGetValue(name, out v) && v is bool b && b; }
         public void SetInteger(string name, int value) { values[name] = value; }
         public int GetInteger(string name) { object v; return values.TryGetValue(name, out v) && v is int i ? i : 0; }
         public void SetFloat(string name, float value) { values[name] = value; }
-        public float GetFloat(string name) { object v; return values.TryGetValue(name, out v) && v is float f ? f : 0; }
         internal override Component CloneFor(GameObject g)
         {
             var a = (Animator)base.CloneFor(g); a.values = new Dictionary<string, object>(values); return a;

@@ -45,7 +45,6 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition;
         public ProductMetadata metadata = new ProductMetadata();
         public string receipt;
-        public bool availableToPurchase = true;
     }
 
     public class ProductCollection

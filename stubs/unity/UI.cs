@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         public float alpha = 1;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }
 
@@ -88,13 +87,13 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, disabledColor;
+        public Color normalColor;
     }
 
     public class Selectable : Behaviour
     {
         public bool interactable = true;
-        public ColorBlock colors = new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, disabledColor = Color.white };
+        public ColorBlock colors = new ColorBlock { normalColor = Color.white };
     }
 
     public class Button : Selectable
