@@ -42,41 +42,53 @@ public class Host
     // Runs the first frames (gamestart.Start) until the game is idle.
     public string Start() { Loop.Settle(); return Show(); }
 
-    // One command line: show, click PATH, type PATH TEXT, touch NAME, wait SECONDS, quit.
+    // One command line: show, click PATH, tap PATH, type PATH TEXT, touch NAME, key NAME,
+    // network on|off, wait SECONDS, quit.
     public string Run(string line)
     {
         string[] w = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        KeyCode k;
         switch (w[0])
         {
             case "show": return Show();
             case "click": return w.Length > 1 ? Click(line.Substring(6).Trim()) : "usage: click PATH";
+            case "tap": return w.Length > 1 ? Click(line.Substring(4).Trim(), false) : "usage: tap PATH";
+            case "key": return w.Length > 1 && Enum.TryParse(w[1], true, out k) ? Key(k) : "usage: key NAME (escape, ...)";
+            case "network":
+                if (w.Length < 2 || (w[1] != "on" && w[1] != "off")) return "usage: network on|off";
+                Loop.NetworkOff = w[1] == "off";
+                return Show();
             case "type": return w.Length > 2 ? Type(w[1], w[2]) : "usage: type PATH TEXT";
             case "touch": return w.Length > 1 ? Touch(w[1]) : "usage: touch NAME";
             case "wait":
                 float s;
                 return w.Length > 1 && float.TryParse(w[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out s) ? Wait(s) : "usage: wait SECONDS";
             case "quit": Loop.Quit = true; return "bye";
-            default: return "commands: show, click PATH, type PATH TEXT, touch NAME, wait SECONDS, quit";
+            default: return "commands: show, click PATH, tap PATH, type PATH TEXT, touch NAME, key NAME, network on|off, wait SECONDS, quit";
         }
     }
 
     // The active objects under myui, myalert and root, and the game's own top objects (a prefab
     // with a Canvas of its own, made without a parent): path, [button] (or [button off] when it
-    // cannot be clicked now), [input "its text"] for an InputField, and the object's Text.
+    // cannot be clicked now), [input "its text"] for an InputField, and the object's Text; [hidden]
+    // after the path when it or a parent is faded out (CanvasGroup alpha 0).
     public string Show()
     {
         var sb = new StringBuilder();
         foreach (var top in new[] { MyUI, MyAlert, Root })
-            for (int i = 0; i < top.transform.childCount; i++) List(top.transform.GetChild(i), "", sb);
-        foreach (var g in Loop.Roots()) if (!own.Contains(g)) List(g.transform, "", sb);
+            for (int i = 0; i < top.transform.childCount; i++) List(top.transform.GetChild(i), "", false, sb);
+        foreach (var g in Loop.Roots()) if (!own.Contains(g)) List(g.transform, "", false, sb);
         return sb.ToString().TrimEnd('\n');
     }
 
-    static void List(Transform t, string prefix, StringBuilder sb)
+    static void List(Transform t, string prefix, bool hidden, StringBuilder sb)
     {
         if (!t || !t.gameObject.activeSelf) return;
         string path = prefix + t.name;
         sb.Append(path);
+        CanvasGroup cg;
+        hidden = hidden || (t.TryGetComponent(out cg) && cg.enabled && cg.alpha <= 0);
+        if (hidden) sb.Append(" [hidden]");
         Button b;
         if (t.TryGetComponent(out b)) sb.Append(Clickable(b) ? " [button]" : " [button off]");
         InputField f;
@@ -84,7 +96,7 @@ public class Host
         Text tx;
         if (t.TryGetComponent(out tx) && !string.IsNullOrEmpty(tx.text)) sb.Append(" \"" + tx.text.Replace("\n", "\\n") + "\"");
         sb.Append('\n');
-        for (int i = 0; i < t.childCount; i++) List(t.GetChild(i), path + "/", sb);
+        for (int i = 0; i < t.childCount; i++) List(t.GetChild(i), path + "/", hidden, sb);
     }
 
     // A player can press it: active, enabled, interactable, and no parent CanvasGroup blocks it.
@@ -99,8 +111,9 @@ public class Host
         return true;
     }
 
-    // Runs the onClick of the Button at that path (as GameObject.Find takes it).
-    public string Click(string path)
+    // Runs the onClick of the Button at that path (as GameObject.Find takes it), then settles, or
+    // runs just one frame (a tap, for the mini games' timing).
+    public string Click(string path, bool settle = true)
     {
         GameObject g = GameObject.Find(path);
         Button b;
@@ -108,6 +121,14 @@ public class Host
         if (!g.TryGetComponent(out b)) return "not a button: " + path;
         if (!Clickable(b)) return "not clickable now: " + path;
         try { b.onClick.Invoke(); } catch (Exception ex) { Loop.Error(ex); }
+        if (settle) Loop.Settle(); else Loop.Frame();
+        return Show();
+    }
+
+    // Presses the key for one frame (the Android back key is Escape).
+    public string Key(KeyCode key)
+    {
+        Input.keyDown = key;
         Loop.Settle();
         return Show();
     }

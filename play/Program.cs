@@ -1,5 +1,6 @@
-// The console start: builds the scene, then reads commands (show, click PATH, type PATH TEXT,
-// touch NAME, wait SECONDS, quit) from standard input and prints the screen after each.
+// The console start: builds the scene, then reads commands (show, click PATH, tap PATH, type PATH
+// TEXT, touch NAME, key NAME, network on|off, wait SECONDS, quit) from standard input and prints
+// the screen after each.
 using System;
 using UnityEngine;
 

@@ -51,6 +51,23 @@ public class ShopGameTests
     }
 
     [Fact]
+    public void mini_game_1_tapped_on_every_marked_beat_gives_the_top_grade_and_trophy_8()
+    {
+        Host h = Afternoon();
+        Clicks(h, "ui_sys1/Button1", "ui_selectrank/Image/scrollrect/content/ui_itembt0", Touch);
+        for (int i = 0; i < 7; i++) Clicks(h, "screentouch");
+        FieldInfo armed = typeof(gamestart).GetField("addt", BindingFlags.Instance | BindingFlags.NonPublic);
+        for (int f = 0; f < 2000 && GameObject.Find("ui_gameend") == null; f++) {
+            if ((int)armed.GetValue(h.Game) == 1) Assert.DoesNotContain("not ", h.Run("tap ui_game1/Button0"));
+            else Loop.Frame();
+        }
+        Assert.Equal("完美演出", Text("ui_gameend/Text0") + Text("ui_gameend/Text1") + Text("ui_gameend/Text2") + Text("ui_gameend/Text3"));
+        Loop.Settle();
+        Assert.Equal("1", gamestart.sf["tro8"]);
+        Assert.Empty(Loop.Errors);
+    }
+
+    [Fact]
     public void mini_game_2_counts_a_popped_bubble_as_exp()
     {
         Host h = Afternoon();

@@ -109,6 +109,8 @@ public class StartTests
         Assert.Null(GameObject.Find("ui_reward/Image/scrollrect/content/ui_itembt1"));
         Assert.Equal("1", gamestart.sf["num"]);
         Assert.Equal("1", Text("ui_opg1/opbt3/Image/Text"));
+        h.Click("ui_reward/Image/scrollrect/content/ui_itembt2");
+        Assert.Contains("ui_opg1/opbt3/Image/Text [hidden]", h.Show());   // the badge is faded out, not removed
     }
 
     [Fact]
@@ -160,7 +162,7 @@ public class StartTests
         Loop.NetworkOff = false;
         h.Click("ui_alert/button");
         Assert.NotNull(GameObject.Find("ui_opg1"));
-        Loop.NetworkOff = true;
+        h.Run("network off");
         h.Click("ui_opg1/opbt0/Button");
         Assert.Equal(gamestart.af["nonetwork"], Alert());
     }
@@ -173,8 +175,7 @@ public class StartTests
         Assert.Equal(2, PlayerPrefs.GetInt("music"));
         Assert.Equal("", gamestart.af["opbt0"]);
         Assert.Null(GameObject.Find("ui_opg1"));
-        Input.keyDown = KeyCode.Escape;
-        Loop.Settle();
+        h.Run("key escape");
         h.Click("ui_yesorno/bg/Button1");
         Assert.True(Loop.Quit);
     }

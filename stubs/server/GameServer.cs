@@ -739,7 +739,7 @@ public class GameServer
         int level = N(G(s, p + stat)), exp = N(G(s, p + "game" + type + "exp")) + add;
         while (level < 999) {
             int cx = type == "3" ? N(G(af, "game3exp")) : Reexp(level);
-            if (cx <= 0 || exp < cx) break;
+            if (cx <= 0 || exp <= cx) break;
             exp -= cx;
             level++;
         }

@@ -97,14 +97,15 @@ namespace UnityEngine
             while (time < end && !Quit) Frame();
         }
 
-        // Runs at least min seconds of game time, then on while a request is in flight or a
-        // coroutine younger than 4 s is alive (fades, waits, chains of posts), at most max seconds.
+        // Runs at least min seconds of game time, then on while a request's reply is not yet seen by
+        // the game or a coroutine younger than 4 s is alive (fades, waits, chains of posts), at most
+        // max seconds.
         public static void Settle(float min = 2f, float max = 60f)
         {
             double start = time;
             while (!Quit && time - start < max)
             {
-                if (time - start >= min && !Busy && later.Count == 0 && destroys.Count == 0
+                if (time - start >= min && Net.live.Count == 0 && later.Count == 0 && destroys.Count == 0
                     && !coroutines.Any(c => !c.done && time - c.born < 4)) break;
                 Frame();
             }

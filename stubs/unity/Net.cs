@@ -1,6 +1,7 @@
 // Stand-in for Unity's WWW, WWWForm and UnityWebRequest: not Unity. Real HTTP through HttpClient,
 // polled each frame. When Loop.Server (GAME_SERVER) is set it replaces the scheme, host and port of
-// every address, so all traffic goes to the server stand-in.
+// every address, so all traffic goes to the server stand-in. With Loop.NetworkOff a request fails
+// at once, as a device's does with no network.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace UnityEngine
     internal class Net
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(100) };
-        internal static readonly List<Net> live = new List<Net>();
+        internal static readonly List<Net> live = new List<Net>();   // until the game has seen the reply
         readonly CancellationTokenSource cts = new CancellationTokenSource();
         volatile bool done;
         bool counted = true;
@@ -25,9 +26,10 @@ namespace UnityEngine
 
         internal Net(string url, byte[] form)
         {
+            lock (live) live.Add(this);
+            if (Loop.NetworkOff) { error = "Cannot resolve destination host"; counted = false; done = true; return; }
             url = Rewrite(url);
             Interlocked.Increment(ref Loop.inflight);
-            lock (live) live.Add(this);
             Task.Run(async () =>
             {
                 try
@@ -50,11 +52,13 @@ namespace UnityEngine
             });
         }
 
-        internal bool isDone { get { return done; } }
-        internal void Cancel() { cts.Cancel(); Uncount(); }
+        // The game has seen the reply once it reads isDone as true (Loop.Settle waits for that).
+        internal bool isDone { get { if (done) Hand(); return done; } }
+        internal void Cancel() { cts.Cancel(); Uncount(); Hand(); }
+        void Hand() { lock (live) live.Remove(this); }
         void Uncount()
         {
-            lock (live) { if (counted) { counted = false; Interlocked.Decrement(ref Loop.inflight); } live.Remove(this); }
+            lock (live) { if (counted) { counted = false; Interlocked.Decrement(ref Loop.inflight); } }
         }
 
         internal string Text()
