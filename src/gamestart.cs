@@ -148,22 +148,12 @@ public partial class gamestart : MonoBehaviour
         UnityEngine.UI.Button button = go.transform.Find ("Button1").gameObject.GetComponent<UnityEngine.UI.Button> ();
         button.onClick.RemoveAllListeners ();
         button.onClick.AddListener (delegate {
-            playse1 ("page", "0");
-            _music = _music == 2 ? 1 : 2;
-            PlayerPrefs.SetInt ("music", _music);
-            PlayerPrefs.Save ();
-            GameObject.Find ("bgm").GetComponent<AudioSource> ().volume = _music == 2 ? vol : 0;
-            go.transform.Find ("Button1/Image").gameObject.SetActive (_music == 2);
+            _music = flipsound (go, "Button1", "music", "bgm", _music, vol);
         });
         button = go.transform.Find ("Button2").gameObject.GetComponent<UnityEngine.UI.Button> ();
         button.onClick.RemoveAllListeners ();
         button.onClick.AddListener (delegate {
-            playse1 ("page", "0");
-            _se = _se == 2 ? 1 : 2;
-            PlayerPrefs.SetInt ("se", _se);
-            PlayerPrefs.Save ();
-            GameObject.Find ("se1").GetComponent<AudioSource> ().volume = _se == 2 ? vol : 0;
-            go.transform.Find ("Button2/Image").gameObject.SetActive (_se == 2);
+            _se = flipsound (go, "Button2", "se", "se1", _se, vol);
         });
         button = go.transform.Find ("backbt").gameObject.GetComponent<UnityEngine.UI.Button> ();
         button.onClick.RemoveAllListeners ();
@@ -172,6 +162,21 @@ public partial class gamestart : MonoBehaviour
             StartCoroutine (FadeOut (go, 0.3f));
         });
         StartCoroutine (FadeIn (go, 0.3f));
+    }
+
+    /// <summary>
+    /// One switch of showmusicset: flips the setting between 2 and 1, saves it, sets the volume of
+    /// the source and the switch's mark, and returns the new setting.
+    /// </summary>
+    int flipsound (GameObject go, string bt, string key, string source, int v, float vol)
+    {
+        playse1 ("page", "0");
+        v = v == 2 ? 1 : 2;
+        PlayerPrefs.SetInt (key, v);
+        PlayerPrefs.Save ();
+        GameObject.Find (source).GetComponent<AudioSource> ().volume = v == 2 ? vol : 0;
+        go.transform.Find (bt + "/Image").gameObject.SetActive (v == 2);
+        return v;
     }
 
     /// <summary>
