@@ -596,7 +596,7 @@ public partial class gamestart : MonoBehaviour
             tf["tempitem1"] = "{\"b\":" + num + ",\"n\":" + 1 + "}";
             salecoin1();
             // The panel fades out right after the post starts. Tapping the backdrop closes it
-            // without selling, but the item's busy overlay stays on.
+            // without selling and clears the item's busy overlay.
             StartCoroutine(FadeOut(clone, 0.3f, "", 0, 0, true));
         });
         tempb = clone.transform.Find("Button1").gameObject.GetComponent<Button>();
@@ -621,6 +621,7 @@ public partial class gamestart : MonoBehaviour
         tempb.onClick.RemoveAllListeners();
         tempb.onClick.AddListener(delegate
         {
+            GameObject.Find("ui_shop").transform.Find("Image/scrollrect/content/ui_itembt" + num + "/Image").gameObject.SetActive(false);
             StartCoroutine(FadeOut(clone, 0.3f, "", 0, 0, true));
         });
         StartCoroutine(FadeIn(clone, 0.3f, "", 0, 0, false));

@@ -512,6 +512,7 @@ public partial class gamestart : MonoBehaviour {
 				ci+=cx2;
 				if (addnum<0){
 					ci+=addnum;
+					addnum=0;
 				}
 				float w1=((float)ci/(float)cx);
 				if (w1>1f){

@@ -409,9 +409,9 @@ public partial class gamestart : MonoBehaviour
 				cloneB2.onClick.RemoveAllListeners();
 				string tt = string.Empty;
 				if( clone0 == 0 ) {
-					// The integer Random.Range excludes its upper bound, so the last tag in the
-					// list is never picked. A list with a single tag makes Range(0,0) return 0.
-					tt = tt0[UnityEngine.Random.Range(0,tt0.Length-1)];
+					// The integer Random.Range excludes its upper bound, so every tag in the list
+					// can be picked.
+					tt = tt0[UnityEngine.Random.Range(0,tt0.Length)];
 					Color clone10 = (Color)(new Color32( 231 , 231 , 255 , 255 ));
 					Color temp10 = (Color)(new Color32( 102 , 125 , 182 , 255 ));
 					float rrr = UnityEngine.Random.value;
@@ -432,7 +432,7 @@ public partial class gamestart : MonoBehaviour
 
 					});
 				}else {
-					tt = tt1[UnityEngine.Random.Range(0,tt1.Length-1)];
+					tt = tt1[UnityEngine.Random.Range(0,tt1.Length)];
 					if( sf["onmiao"] == "2" ) {
 						tt = af["ui_miao"];
 					}

@@ -123,8 +123,8 @@ public partial class gamestart : MonoBehaviour {
     string reheight(string nums)
     {
         float lf = strtonumf(nums);
-        int lsum = (int)((lf + 2.7) * 20) + 160;
-        float llsum = (float)lsum / 30;
+        int lsum = (int)(((decimal)lf + 2.7m) * 20) + 160;
+        decimal llsum = (decimal)lsum / 30;
         int cun = (int)llsum;
         int cha = (int)((llsum - cun) * 10);
         string nn = cun + "尺" + cha + "(" + lsum + "cm)";    

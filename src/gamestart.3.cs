@@ -64,9 +64,11 @@ public partial class gamestart : MonoBehaviour {
                     mb = 0.8f;
                 }
                 float dt = 0.05f;
-                float dr = 0.5f;
-                float dg = 0.5f;
-                float db = 0.5f;
+                // Starting at 2 keeps the loop from running when the first object has neither
+                // renderer type.
+                float dr = 2f;
+                float dg = 2f;
+                float db = 2f;
                 if (g1[0] && g1[0].GetComponent<Anima2D.SpriteMeshInstance>()) {
                     dr = g1[0].GetComponent<Anima2D.SpriteMeshInstance>().color.r;
                 } else if (g1[0] && g1[0].GetComponent<SpriteRenderer>()) {

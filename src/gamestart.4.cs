@@ -458,7 +458,8 @@ public partial class gamestart : MonoBehaviour
 				clone.transform.localPosition = new Vector3 (x, y, dz);
 			}
 			yield return null;
-		} else if (elm ["move"] != "1") {
+		} else if (elm ["move"] != "1" || pos == "c") {
+			// A centre figure has no side to slide in from, so it cross-fades as without move.
 			// Waits for an earlier cross-fade to finish, since only one tempbgbg is handled at a
 			// time.
 			while (GameObject.Find ("bg").transform.Find ("tempbgbg")) {

@@ -803,10 +803,11 @@ public partial class gamestart : MonoBehaviour
         }
         else if (mylanguage=="EN/")
         {
-            // For English, LastIndexOfAny searches backward from index i2 over i1 characters for a
-            // space or punctuation mark. The window grows by one each pass, so the split falls on
-            // a word boundary.
-            i2= chtext.Length - 122;
+            // For English, each pass cuts at the last space or punctuation mark at or before index
+            // i2, which starts at 122 (or the last character) and then moves to just before the
+            // previous cut, so the split falls on a word boundary. A stretch with no mark is cut
+            // at i2.
+            i2= Math.Min(chtext.Length - 1, 122);
         }
         while (vght.preferredHeight > rt.rect.height)
         {
@@ -821,11 +822,13 @@ public partial class gamestart : MonoBehaviour
             {
                 string c6 = " .,-";
                 char[] ch6 = c6.ToCharArray();
-                int si = chtext.LastIndexOfAny(ch6, i2,i1);
+                int si = chtext.LastIndexOfAny(ch6, i2);
+                if (si < 1)
+                    si = i2;
                 string str = chtext.Substring(0, si);
                 cuttext=chtext.Substring(si);
                 settext(vght, str);
-                i1++;
+                i2 = si - 1;
             }
             
         }

@@ -288,7 +288,7 @@ public partial class gamestart : MonoBehaviour {
                     WWW www = new WWW(url);
                     yield return www;
                     mylog("下载结束");
-                    if (www.isDone) {
+                    if (www.isDone && string.IsNullOrEmpty(www.error)) {
                         byte[] data = www.bytes;
                         FileInfo info = new FileInfo(path);
                         Stream stream = info.Create();

@@ -597,7 +597,7 @@ public partial class gamestart : MonoBehaviour
 
     void creat4cha2()
     {
-        string postdata = "{\"heroine_name\":\"" + sf["heroine_name"] + "\",\"la\":\"" + mylanguage + "\"}";
+        string postdata = "{\"heroine_name\":" + JsonConvert.ToString(sf["heroine_name"]) + ",\"la\":\"" + mylanguage + "\"}";
 
         StartCoroutine(getpost("creatcha.php", true,"creat4cha1","creat4cha2","error_to_start", string.Empty, postdata));
     }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -76,6 +78,12 @@ public class ShopGameTests
         for (int i = 0; i < 6; i++) s = Clicks(h, "screentouch");
         Assert.Contains("ui_game2/bts/bt0_0/bt [button]", s);
         Clicks(h, "ui_game2/bts/bt0_0/bt");
+        // Every tag of either kind comes up, the last of each list too.
+        var tags = new HashSet<string>();
+        for (GameObject bts; (bts = GameObject.Find("ui_game2/bts")) != null; Loop.Frame()) {
+            foreach (Transform b in bts.transform) tags.Add(b.Find("bt/Text").GetComponent<Text>().text);
+        }
+        Assert.Superset(new HashSet<string>(gamestart.af["game2tag0"].Split('、').Concat(gamestart.af["game2tag1"].Split('、'))), tags);
         s = h.Wait(12);
         Assert.Contains("ui_game1end/Image/Text \"交際\"", s);
         Clicks(h, "ui_blankbt", Touch);

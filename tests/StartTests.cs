@@ -33,6 +33,13 @@ public class StartTests
         }
         Assert.Null(GameObject.Find("ui_loadbar"));
         Assert.Null(GameObject.Find("ui_wrongver"));
+        // A bundle whose download fails keeps the file it has.
+        string kept = Path.Combine(Loop.DataPath, "mmb2");
+        File.WriteAllText(kept, "old");
+        gamestart.af["ab"] = "{\"mmb2\":\"0\"}";
+        h.Game.StartCoroutine((System.Collections.IEnumerator)Call(h, "afset1_0"));
+        Loop.Settle();
+        Assert.Equal("old", File.ReadAllText(kept));
     }
 
     [Fact]

@@ -177,13 +177,34 @@ public class StoryTests
     [Fact]
     public void script_runner_reads_arguments_jumps_to_labels_and_skips_macro_bodies()
     {
-        Host h = new Host();
+        Host h = Run.Game();
         gamestart.readks("[playbgm storage=a]\n*b\n[playbgm time=\"1 2\" storage=b]\n");
         Call(h, "jumpscript", "*b");
         Assert.Equal("b", Bgm(h));
         gamestart.readks("[macro name=m]\n[playbgm storage=m]\n[endmacro]\n; [playbgm storage=c]\n[playbgm storage=d]\n");
         Call(h, "jumpscript", "");
         Assert.Equal("d", Bgm(h));
+        // A figure slid in at the centre (pos defaults to c) is placed and the script goes on.
+        gamestart.readks("[bg storage=room]\n[showfg storage=fg_poet move=1]\n[playbgm storage=e]\n");
+        Call(h, "jumpscript", "");
+        Loop.Settle();
+        Assert.Equal("e", Bgm(h));
+        Assert.NotNull(GameObject.Find("fg_c"));
+    }
+
+    [Fact]
+    public void english_page_is_cut_after_a_word_so_that_it_fits()
+    {
+        // Longer than 122 characters with a letter at length - 122, then shorter than 122 with line breaks.
+        foreach ((string line, int n) in new[] { ("Hello there", 20), ("one two", 6) }) {
+            Host h = Run.Game();
+            gamestart.mylanguage = "EN/";
+            gamestart.readks("[showtalk]\n" + string.Concat(Enumerable.Repeat(line + "[r]", n)) + "[p]\n");
+            Call(h, "jumpscript", "");
+            Loop.Settle();
+            Assert.Equal(string.Concat(Enumerable.Repeat(line + "\n", 4)) + line.Split(' ')[0], Text("ui_talk/image/Text0"));
+            Assert.Empty(Loop.Errors);
+        }
     }
 
     [Fact]
